@@ -226,10 +226,10 @@ namespace BrivaNo
                 case TodoJob.DecimateMesh:
                     {
                         allBytes = new Byte[24];
-                        meshDataJobStream.Read(allBytes, 16, 4);
+                        meshDataJobStream.Read(allBytes, 0, 20);
                         decimateMaxEdgeLength = BitConverter.ToDouble(allBytes, 0);
-                        decimateMaxReductionArea = BitConverter.ToDouble(allBytes, 0);
-                        decimateTargetTriangleCount = BitConverter.ToUInt32(allBytes, 0);
+                        decimateMaxReductionArea = BitConverter.ToDouble(allBytes, 8);
+                        decimateTargetTriangleCount = BitConverter.ToUInt32(allBytes, 16);
                         break;
                     }
                 case TodoJob.MeshFix:
