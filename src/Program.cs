@@ -349,11 +349,10 @@ namespace BrivaNo
                                 }
 
                                 // For example, 5 non-manifold triangles give a 20-byte block. An
-                                // empty list would ask for a zero-size mapping, which CreateNew
-                                // rejects, so an invalid mesh with one empty list throws and skips
-                                // the signal.
+                                // empty list still gets room for one entry, since CreateNew rejects
+                                // a zero-size mapping; its count block says 0.
                                 nonManifoldTrianglesIndices =
-                                    MemoryMappedFile.CreateNew("NonManifoldTrianglesIndices" + mInstance, 4 * nonManifold.Count);
+                                    MemoryMappedFile.CreateNew("NonManifoldTrianglesIndices" + mInstance, 4 * Math.Max(nonManifold.Count, 1));
                                 using (var writeCouriter = nonManifoldTrianglesIndices.CreateViewStream())
                                 {
                                     // Each 32-bit triangle number becomes 4 little-endian bytes,
@@ -363,7 +362,7 @@ namespace BrivaNo
                                     writer.Write(bytes, 0, bytes.Count());
                                 }
                                 reversedNormalTrianglesIndices =
-                                    MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndices" + mInstance, 4 * reversedTriangles.Count);
+                                    MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndices" + mInstance, 4 * Math.Max(reversedTriangles.Count, 1));
                                 using (var writeCouriter = reversedNormalTrianglesIndices.CreateViewStream())
                                 {
 
