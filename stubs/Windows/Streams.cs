@@ -1,7 +1,9 @@
 // Stand-in for the Windows Runtime stream types (Windows.Storage.Streams) and for the buffer
 // extensions of System.Runtime.InteropServices.WindowsRuntime, over plain byte arrays and streams.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Windows.Storage.Streams;
 
@@ -44,7 +46,7 @@ namespace Windows.Storage.Streams
     public sealed class DataReader : IDisposable
     {
         private readonly Stream input;
-        private readonly MemoryStream loaded = new MemoryStream();
+        private readonly List<byte> loaded = new List<byte>();
 
         public DataReader(IRandomAccessStream stream) { input = ((RandomAccessStream)stream).Stream; }
 
@@ -54,18 +56,16 @@ namespace Windows.Storage.Streams
             int read = 0, n;
             while (read < count && (n = await input.ReadAsync(bytes, read, (int)count - read)) > 0)
                 read += n;
-            long position = loaded.Position;
-            loaded.Seek(0, SeekOrigin.End);
-            loaded.Write(bytes, 0, read);
-            loaded.Position = position;
+            loaded.AddRange(bytes.Take(read));
             return (uint)read;
         }
 
         public IBuffer ReadBuffer(uint length)
         {
-            var bytes = new byte[length];
-            if (loaded.Read(bytes, 0, (int)length) < length)
+            if (loaded.Count < length)
                 throw new EndOfStreamException("Fewer bytes are loaded than asked for.");
+            var bytes = loaded.GetRange(0, (int)length).ToArray();
+            loaded.RemoveRange(0, (int)length);
             return new ByteBuffer(bytes);
         }
 
