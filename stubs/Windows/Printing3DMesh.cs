@@ -103,14 +103,14 @@ namespace Windows.Graphics.Printing3D
         /// </summary>
         internal Printing3DMeshVerificationResult Verify()
         {
+            (uint, uint) Edge(uint a, uint b) => (Math.Min(a, b), Math.Max(a, b));
             var triangles = Triangles();
             var edges = new Dictionary<(uint, uint), List<int>>();
             for (int i = 0; i < triangles.Length; i++)
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    uint a = triangles[i][k], b = triangles[i][(k + 1) % 3];
-                    var key = (Math.Min(a, b), Math.Max(a, b));
+                    var key = Edge(triangles[i][k], triangles[i][(k + 1) % 3]);
                     if (!edges.TryGetValue(key, out var users))
                         edges[key] = users = new List<int>();
                     users.Add(i);
@@ -132,7 +132,7 @@ namespace Windows.Graphics.Printing3D
                     for (int k = 0; k < 3; k++)
                     {
                         uint a = triangles[i][k], b = triangles[i][(k + 1) % 3];
-                        var users = edges[(Math.Min(a, b), Math.Max(a, b))];
+                        var users = edges[Edge(a, b)];
                         if (users.Count != 2)
                             continue;
                         int j = users[0] == i ? users[1] : users[0];
