@@ -246,8 +246,8 @@ namespace BrivaNo
                     }
             }
 
-            // Any failure in a job or in opening the events is swallowed, so the host is not
-            // signalled and must not rely on the event for failure cases.
+            // Any failure in a job or in opening the events is thrown on, so the host is not
+            // signalled and the process ends with the error.
             try
             {
                 switch (mode)
@@ -390,6 +390,7 @@ namespace BrivaNo
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
