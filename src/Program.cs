@@ -108,10 +108,11 @@ namespace BrivaNo
 
             // The block sizes follow the mesh after the job: 24 bytes per vertex and 12 bytes per
             // triangle. For example, a mesh with 8 vertices and 12 triangles gets 192-byte vertex
-            // blocks and a 144-byte index block.
+            // blocks and a 144-byte index block. A mesh with no triangles left still gets a one-entry
+            // index block, since CreateNew rejects a zero-size mapping; its count block says 0.
             fixedMeshDataVertices = MemoryMappedFile.CreateNew("FixedMeshDataVertices" + mInstance, 8 * model.Meshes[0].VertexCount * 3);
             fixedMeshDataNormals = MemoryMappedFile.CreateNew("FixedMeshDataNormals" + mInstance, 8 * model.Meshes[0].VertexCount * 3);
-            fixedMeshDataIndices = MemoryMappedFile.CreateNew("FixedMeshDataIndices" + mInstance, 4 * model.Meshes[0].IndexCount * 3);
+            fixedMeshDataIndices = MemoryMappedFile.CreateNew("FixedMeshDataIndices" + mInstance, 4 * Math.Max(model.Meshes[0].IndexCount * 3, 1));
 
 
             using (var countCouriter = fixedMeshDataVerticesCount.CreateViewStream())

@@ -42,6 +42,8 @@ namespace BrivaNo.Tests
         {
             Assert.Equal(10, Run("DecimateMesh", Cube, 0, 10).Count(line => line.StartsWith("f ")));
             Assert.Equal(12, Run("DecimateMesh", Cube, 0.5, 10).Count(line => line.StartsWith("f ")));
+            // With no limit and no target every triangle goes, and the empty mesh still comes back.
+            Assert.Equal(8, Run("DecimateMesh", Cube).Count(line => line.StartsWith("v ")));
         }
 
         [Fact]
