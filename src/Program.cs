@@ -92,6 +92,9 @@ namespace BrivaNo
             }
             catch (Exception e)
             {
+                // Blocks opened before the failing one are released, as the next try opens them anew.
+                foreach (var block in new[] { meshDataVerticesCount, meshDataNormalsCount, meshDataIndicesCount, meshDataVertices, meshDataNormals, meshDataIndices, meshDataJob })
+                    block?.Dispose();
                 return false;
             }
         }
