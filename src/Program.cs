@@ -24,7 +24,7 @@ namespace BrivaNo
         }
 
         public static StreamWriter file = 
-            new StreamWriter( AppDomain.CurrentDomain.BaseDirectory + @"\Log.txt", false);
+            new StreamWriter(new FileStream(AppDomain.CurrentDomain.BaseDirectory + @"\Log.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
 
         public static MemoryMappedFile meshDataVerticesCount;
         public static MemoryMappedFile meshDataNormalsCount;
