@@ -533,23 +533,23 @@ namespace BrivaNo
         static async Task SetNormalsAsync(Printing3DMesh mesh, Double[] normals)
         {
             // Set the normals buffer description.
-            Printing3DBufferDescription positionsDescription;
+            Printing3DBufferDescription normalsDescription;
 
             // Each normal holds three 64-bit floating point values.
-            positionsDescription.Format = Printing3DBufferFormat.Printing3DDouble;
-            positionsDescription.Stride = ushort.Parse("3");
-            mesh.VertexNormalsDescription = positionsDescription;
+            normalsDescription.Format = Printing3DBufferFormat.Printing3DDouble;
+            normalsDescription.Stride = ushort.Parse("3");
+            mesh.VertexNormalsDescription = normalsDescription;
 
             // Allocate the normals buffer.
             mesh.CreateVertexNormals(24 * mesh.VertexCount);
 
             // Writes the normals values.
-            using (Stream positionsStream = mesh.GetVertexNormals().AsStream())
+            using (Stream normalsStream = mesh.GetVertexNormals().AsStream())
             {
                 foreach (Double i in normals)
                 {
                     Byte[] a = BitConverter.GetBytes(i);
-                    await positionsStream.WriteAsync(a, 0, a.Length);
+                    await normalsStream.WriteAsync(a, 0, a.Length);
                 }
             }
         }
