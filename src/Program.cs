@@ -508,7 +508,7 @@ namespace BrivaNo
 
             // Each position holds three 64-bit floating point values.
             positionsDescription.Format = Printing3DBufferFormat.Printing3DDouble;
-            positionsDescription.Stride = ushort.Parse("3");
+            positionsDescription.Stride = 3;
             mesh.VertexPositionsDescription = positionsDescription;
 
             // Allocate the position buffer.
@@ -537,7 +537,7 @@ namespace BrivaNo
 
             // Each normal holds three 64-bit floating point values.
             normalsDescription.Format = Printing3DBufferFormat.Printing3DDouble;
-            normalsDescription.Stride = ushort.Parse("3");
+            normalsDescription.Stride = 3;
             mesh.VertexNormalsDescription = normalsDescription;
 
             // Allocate the normals buffer.
@@ -564,7 +564,7 @@ namespace BrivaNo
 
             // Each face index is three 32-bit unsigned-integer values.
             indicesDescription.Format = Printing3DBufferFormat.Printing3DUInt;
-            indicesDescription.Stride = ushort.Parse("3");
+            indicesDescription.Stride = 3;
             mesh.TriangleIndicesDescription = indicesDescription;
 
             // Allocate the face index buffer.
