@@ -90,7 +90,7 @@ namespace BrivaNo
 
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Blocks opened before the failing one are released, as the next try opens them anew.
                 foreach (var block in new[] { meshDataVerticesCount, meshDataNormalsCount, meshDataIndicesCount, meshDataVertices, meshDataNormals, meshDataIndices, meshDataJob })
@@ -376,8 +376,6 @@ namespace BrivaNo
                                     writer.Write(bytes, 0, bytes.Count());
                                 }
                             }
-                            nonManifold = null;
-                            reversedTriangles = null;
                             break;
                         }
                 }
@@ -392,7 +390,7 @@ namespace BrivaNo
                          "MeshFixedReadEvent" + mInstance);
                 fixedReadEvent.WaitOne();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -414,12 +412,11 @@ namespace BrivaNo
         }
 
         /// <summary>
-        /// Loads a model from a fixed 3MF file path; only the first path is read.
+        /// Loads a model from a fixed 3MF file path.
         /// </summary>
         private static async Task<Printing3DModel> LoadModelFrom3MF()
         {
             var path = Path.Combine(@"C:\DUMP", "test.3mf");
-            var inputPath = Path.Combine(@"C:\DUMP", "res.3mf");
 
             StorageFile file = await StorageFile.GetFileFromPathAsync(path);
 
@@ -427,7 +424,6 @@ namespace BrivaNo
 
             var str = await file.OpenReadAsync();
             Printing3DModel model = await package.LoadModelFromPackageAsync(str);
-            package = null;
             return model;
         }
         /// <summary>
