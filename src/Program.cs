@@ -175,17 +175,17 @@ namespace BrivaNo
             var model = new Printing3DModel();
             while (!MemOpenForRead()) ;
 
-            var coutnBytes = new Byte[4];
-            meshDataVerticesCountStream.Read(coutnBytes, 0, 4);
+            var countBytes = new Byte[4];
+            meshDataVerticesCountStream.Read(countBytes, 0, 4);
             // Each count block holds one 4-byte value. The vertex and normal counts are in triples
             // of doubles and the index count is in triangles, not single values.
-            var verticesCount = BitConverter.ToUInt32(coutnBytes, 0);
-            coutnBytes = new Byte[4];
-            meshDataNormalsCountStream.Read(coutnBytes, 0, 4);
-            var normalsCount = BitConverter.ToUInt32(coutnBytes, 0);
-            coutnBytes = new Byte[4];
-            meshDataIndicesCountStream.Read(coutnBytes, 0, 4);
-            var indicesCount = BitConverter.ToUInt32(coutnBytes, 0);
+            var verticesCount = BitConverter.ToUInt32(countBytes, 0);
+            countBytes = new Byte[4];
+            meshDataNormalsCountStream.Read(countBytes, 0, 4);
+            var normalsCount = BitConverter.ToUInt32(countBytes, 0);
+            countBytes = new Byte[4];
+            meshDataIndicesCountStream.Read(countBytes, 0, 4);
+            var indicesCount = BitConverter.ToUInt32(countBytes, 0);
 
             // These checks run before any buffer is allocated, so a corrupt count throws here
             // instead of forcing a huge allocation or a short read. The element sizes are 24 bytes
@@ -280,8 +280,8 @@ namespace BrivaNo
                             UInt32 result = 1;
                             foreach (Printing3DMesh modelMesh in model.Meshes)
                             {
-                                var meshVerifyierResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindOneError);
-                                if (!meshVerifyierResult.IsValid)
+                                var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindOneError);
+                                if (!verificationResult.IsValid)
                                 {
                                     result = 0;
                                     break;
@@ -310,14 +310,12 @@ namespace BrivaNo
                             List<UInt32> reversedTriangles = new List<UInt32>();
                             foreach (Printing3DMesh modelMesh in model.Meshes)
                             {
-                                var meshVerifyierResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindAllErrors);
-                                if (!meshVerifyierResult.IsValid)
+                                var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindAllErrors);
+                                if (!verificationResult.IsValid)
                                 {
                                     result = 0;
-                                    var nonman = meshVerifyierResult.NonmanifoldTriangles;
-                                    var reversed = meshVerifyierResult.ReversedNormalTriangles;
-                                    nonManifold.AddRange(nonman);
-                                    reversedTriangles.AddRange(reversed);
+                                    nonManifold.AddRange(verificationResult.NonmanifoldTriangles);
+                                    reversedTriangles.AddRange(verificationResult.ReversedNormalTriangles);
                                 }
                             }
                             returnMeshIsValid =
