@@ -23,7 +23,7 @@ namespace BrivaNo
             GetMeshIssuesAdvanced
         }
 
-        public static StreamWriter file = 
+        public static StreamWriter log = 
             new StreamWriter(new FileStream(AppDomain.CurrentDomain.BaseDirectory + @"\Log.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
 
         public static MemoryMappedFile meshDataVerticesCount;
