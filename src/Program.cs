@@ -476,12 +476,12 @@ namespace BrivaNo
             Color color2 = Color.FromArgb(0xFF, 0xFA, 0x78, 0x2D);
             Color color3 = Color.FromArgb(0xFF, 0x01, 0xFA, 0xC8);
 
-            Printing3DColorMaterial cubeOrange = new Printing3DColorMaterial { Color = color1 };
-            Printing3DColorMaterial cubeGrey = new Printing3DColorMaterial { Color = color2 };
-            Printing3DColorMaterial cubeRed = new Printing3DColorMaterial { Color = color3 };
+            Printing3DColorMaterial cubeBlue = new Printing3DColorMaterial { Color = color1 };
+            Printing3DColorMaterial cubeOrange = new Printing3DColorMaterial { Color = color2 };
+            Printing3DColorMaterial cubeTeal = new Printing3DColorMaterial { Color = color3 };
 
-            Printing3DBaseMaterial plaMaterial = new Printing3DBaseMaterial { Name = Printing3DBaseMaterial.Pla, Color = cubeOrange };
-            Printing3DBaseMaterial absMaterial = new Printing3DBaseMaterial { Name = Printing3DBaseMaterial.Abs, Color = cubeGrey };
+            Printing3DBaseMaterial plaMaterial = new Printing3DBaseMaterial { Name = Printing3DBaseMaterial.Pla, Color = cubeBlue };
+            Printing3DBaseMaterial absMaterial = new Printing3DBaseMaterial { Name = Printing3DBaseMaterial.Abs, Color = cubeOrange };
 
             materialGroup.Bases.Add(plaMaterial);
             materialGroup.Bases.Add(absMaterial);
