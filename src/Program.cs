@@ -250,148 +250,141 @@ namespace BrivaNo
                     }
             }
 
-            // Any failure in a job or in opening the events is thrown on, so the host is not
-            // signalled and the process ends with the error.
-            try
+            // Any failure in a job or in opening the events ends the process with the error, and
+            // the host is not signalled.
+            switch (mode)
             {
-                switch (mode)
-                {
-                    case TodoJob.DecimateMesh:
+                case TodoJob.DecimateMesh:
+                    {
+                        var options = new Printing3DFaceReductionOptions();
+                        options.MaxEdgeLength = decimateMaxEdgeLength;
+                        options.MaxReductionArea = decimateMaxReductionArea;
+                        options.TargetTriangleCount = decimateTargetTriangleCount;
+                        await model.TryReduceFacesAsync(options);
+                        MemOpenForWrite(model);
+                        break;
+                    }
+                case TodoJob.MeshFix:
+                    {
+                        await model.RepairAsync();
+                        MemOpenForWrite(model);
+                        break;
+                    }
+                case TodoJob.GetMeshIssuesSimple:
+                    {
+                        // A result of 1 means every mesh passed. The first failing mesh sets
+                        // it to 0 and stops the scan, since FindOneError only reports whether
+                        // a mesh has an error.
+                        UInt32 result = 1;
+                        foreach (Printing3DMesh modelMesh in model.Meshes)
                         {
-                            var options = new Printing3DFaceReductionOptions();
-                            options.MaxEdgeLength = decimateMaxEdgeLength;
-                            options.MaxReductionArea = decimateMaxReductionArea;
-                            options.TargetTriangleCount = decimateTargetTriangleCount;
-                            await model.TryReduceFacesAsync(options);
-                            MemOpenForWrite(model);
-                            break;
-                        }
-                    case TodoJob.MeshFix:
-                        {
-                            await model.RepairAsync();
-                            MemOpenForWrite(model);
-                            break;
-                        }
-                    case TodoJob.GetMeshIssuesSimple:
-                        {
-                            // A result of 1 means every mesh passed. The first failing mesh sets
-                            // it to 0 and stops the scan, since FindOneError only reports whether
-                            // a mesh has an error.
-                            UInt32 result = 1;
-                            foreach (Printing3DMesh modelMesh in model.Meshes)
+                            var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindOneError);
+                            if (!verificationResult.IsValid)
                             {
-                                var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindOneError);
-                                if (!verificationResult.IsValid)
-                                {
-                                    result = 0;
-                                    break;
-                                }
+                                result = 0;
+                                break;
                             }
-                            // The valid flag is written as a 4-byte unsigned value under the same
-                            // name for both verify jobs.
-                            returnMeshIsValid =
-                                 MemoryMappedFile.CreateNew("ReturnMeshIsValid" + mInstance, 4);
-                            using (var writeCouriter = returnMeshIsValid.CreateViewStream())
+                        }
+                        // The valid flag is written as a 4-byte unsigned value under the same
+                        // name for both verify jobs.
+                        returnMeshIsValid =
+                             MemoryMappedFile.CreateNew("ReturnMeshIsValid" + mInstance, 4);
+                        using (var writeCouriter = returnMeshIsValid.CreateViewStream())
+                        {
+                            var bytes = BitConverter.GetBytes(result);
+                            var writer = new BinaryWriter(writeCouriter);
+                            writer.Write(bytes, 0, bytes.Count());
+                        }
+                        break;
+                    }
+                case TodoJob.GetMeshIssuesAdvanced:
+                    {
+                        // This job collects the failing triangle numbers from every mesh into
+                        // two flat lists. Only the model's single mesh is expected, so the
+                        // numbers index into that mesh.
+                        UInt32 result = 1;
+
+                        List<UInt32> nonManifold = new List<UInt32>();
+                        List<UInt32> reversedTriangles = new List<UInt32>();
+                        foreach (Printing3DMesh modelMesh in model.Meshes)
+                        {
+                            var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindAllErrors);
+                            if (!verificationResult.IsValid)
                             {
-                                var bytes = BitConverter.GetBytes(result);
+                                result = 0;
+                                nonManifold.AddRange(verificationResult.NonmanifoldTriangles);
+                                reversedTriangles.AddRange(verificationResult.ReversedNormalTriangles);
+                            }
+                        }
+                        returnMeshIsValid =
+                             MemoryMappedFile.CreateNew("ReturnMeshIsValid" + mInstance, 4);
+                        using (var writeCouriter = returnMeshIsValid.CreateViewStream())
+                        {
+                            var bytes = BitConverter.GetBytes(result);
+                            var writer = new BinaryWriter(writeCouriter);
+                            writer.Write(bytes, 0, bytes.Count());
+                        }
+                        // The list blocks are created only when the mesh is invalid. The host
+                        // must read the valid flag first and open these blocks only when the
+                        // flag is 0.
+                        if (result == 0)
+                        {
+                            nonManifoldTrianglesIndicesCount =
+                                MemoryMappedFile.CreateNew("NonManifoldTrianglesIndicesCount" + mInstance, 4);
+                            using (var writeCouriter = nonManifoldTrianglesIndicesCount.CreateViewStream())
+                            {
+                                // The count is the number of triangle entries, not bytes; the
+                                // data block that follows is 4 bytes per entry.
+                                var bytes = BitConverter.GetBytes(nonManifold.Count);
                                 var writer = new BinaryWriter(writeCouriter);
                                 writer.Write(bytes, 0, bytes.Count());
                             }
-                            break;
-                        }
-                    case TodoJob.GetMeshIssuesAdvanced:
-                        {
-                            // This job collects the failing triangle numbers from every mesh into
-                            // two flat lists. Only the model's single mesh is expected, so the
-                            // numbers index into that mesh.
-                            UInt32 result = 1;
-
-                            List<UInt32> nonManifold = new List<UInt32>();
-                            List<UInt32> reversedTriangles = new List<UInt32>();
-                            foreach (Printing3DMesh modelMesh in model.Meshes)
+                            reversedNormalTrianglesIndicesCount =
+                                MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndicesCount" + mInstance, 4);
+                            using (var writeCouriter = reversedNormalTrianglesIndicesCount.CreateViewStream())
                             {
-                                var verificationResult = await modelMesh.VerifyAsync(Printing3DMeshVerificationMode.FindAllErrors);
-                                if (!verificationResult.IsValid)
-                                {
-                                    result = 0;
-                                    nonManifold.AddRange(verificationResult.NonmanifoldTriangles);
-                                    reversedTriangles.AddRange(verificationResult.ReversedNormalTriangles);
-                                }
-                            }
-                            returnMeshIsValid =
-                                 MemoryMappedFile.CreateNew("ReturnMeshIsValid" + mInstance, 4);
-                            using (var writeCouriter = returnMeshIsValid.CreateViewStream())
-                            {
-                                var bytes = BitConverter.GetBytes(result);
+                                var bytes = BitConverter.GetBytes(reversedTriangles.Count);
                                 var writer = new BinaryWriter(writeCouriter);
                                 writer.Write(bytes, 0, bytes.Count());
                             }
-                            // The list blocks are created only when the mesh is invalid. The host
-                            // must read the valid flag first and open these blocks only when the
-                            // flag is 0.
-                            if (result == 0)
+
+                            // For example, 5 non-manifold triangles give a 20-byte block. An
+                            // empty list still gets room for one entry, since CreateNew rejects
+                            // a zero-size mapping; its count block says 0.
+                            nonManifoldTrianglesIndices =
+                                MemoryMappedFile.CreateNew("NonManifoldTrianglesIndices" + mInstance, 4 * Math.Max(nonManifold.Count, 1));
+                            using (var writeCouriter = nonManifoldTrianglesIndices.CreateViewStream())
                             {
-                                nonManifoldTrianglesIndicesCount =
-                                    MemoryMappedFile.CreateNew("NonManifoldTrianglesIndicesCount" + mInstance, 4);
-                                using (var writeCouriter = nonManifoldTrianglesIndicesCount.CreateViewStream())
-                                {
-                                    // The count is the number of triangle entries, not bytes; the
-                                    // data block that follows is 4 bytes per entry.
-                                    var bytes = BitConverter.GetBytes(nonManifold.Count);
-                                    var writer = new BinaryWriter(writeCouriter);
-                                    writer.Write(bytes, 0, bytes.Count());
-                                }
-                                reversedNormalTrianglesIndicesCount =
-                                    MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndicesCount" + mInstance, 4);
-                                using (var writeCouriter = reversedNormalTrianglesIndicesCount.CreateViewStream())
-                                {
-                                    var bytes = BitConverter.GetBytes(reversedTriangles.Count);
-                                    var writer = new BinaryWriter(writeCouriter);
-                                    writer.Write(bytes, 0, bytes.Count());
-                                }
-
-                                // For example, 5 non-manifold triangles give a 20-byte block. An
-                                // empty list still gets room for one entry, since CreateNew rejects
-                                // a zero-size mapping; its count block says 0.
-                                nonManifoldTrianglesIndices =
-                                    MemoryMappedFile.CreateNew("NonManifoldTrianglesIndices" + mInstance, 4 * Math.Max(nonManifold.Count, 1));
-                                using (var writeCouriter = nonManifoldTrianglesIndices.CreateViewStream())
-                                {
-                                    // Each 32-bit triangle number becomes 4 little-endian bytes,
-                                    // laid end to end in list order.
-                                    var bytes = nonManifold.SelectMany(x => BitConverter.GetBytes(x)).ToArray();
-                                    var writer = new BinaryWriter(writeCouriter);
-                                    writer.Write(bytes, 0, bytes.Count());
-                                }
-                                reversedNormalTrianglesIndices =
-                                    MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndices" + mInstance, 4 * Math.Max(reversedTriangles.Count, 1));
-                                using (var writeCouriter = reversedNormalTrianglesIndices.CreateViewStream())
-                                {
-
-                                    var bytes = reversedTriangles.SelectMany(x => BitConverter.GetBytes(x)).ToArray();
-
-                                    var writer = new BinaryWriter(writeCouriter);
-                                    writer.Write(bytes, 0, bytes.Count());
-                                }
+                                // Each 32-bit triangle number becomes 4 little-endian bytes,
+                                // laid end to end in list order.
+                                var bytes = nonManifold.SelectMany(x => BitConverter.GetBytes(x)).ToArray();
+                                var writer = new BinaryWriter(writeCouriter);
+                                writer.Write(bytes, 0, bytes.Count());
                             }
-                            break;
-                        }
-                }
+                            reversedNormalTrianglesIndices =
+                                MemoryMappedFile.CreateNew("ReversedNormalTrianglesIndices" + mInstance, 4 * Math.Max(reversedTriangles.Count, 1));
+                            using (var writeCouriter = reversedNormalTrianglesIndices.CreateViewStream())
+                            {
 
-                // The host is signalled only after every output block for the job has been
-                // written. The process then blocks until the host confirms it has read them,
-                // because the named blocks are released once this process exits.
-                EventWaitHandle fixedEvent = EventWaitHandle.OpenExisting(
-                     "MeshFixedEvent" + mInstance);
-                fixedEvent.Set();
-                EventWaitHandle fixedReadEvent = EventWaitHandle.OpenExisting(
-                         "MeshFixedReadEvent" + mInstance);
-                fixedReadEvent.WaitOne();
+                                var bytes = reversedTriangles.SelectMany(x => BitConverter.GetBytes(x)).ToArray();
+
+                                var writer = new BinaryWriter(writeCouriter);
+                                writer.Write(bytes, 0, bytes.Count());
+                            }
+                        }
+                        break;
+                    }
             }
-            catch (Exception)
-            {
-                throw;
-            }
+
+            // The host is signalled only after every output block for the job has been
+            // written. The process then blocks until the host confirms it has read them,
+            // because the named blocks are released once this process exits.
+            EventWaitHandle fixedEvent = EventWaitHandle.OpenExisting(
+                 "MeshFixedEvent" + mInstance);
+            fixedEvent.Set();
+            EventWaitHandle fixedReadEvent = EventWaitHandle.OpenExisting(
+                     "MeshFixedReadEvent" + mInstance);
+            fixedReadEvent.WaitOne();
         }
 
         private static void CheckCount(uint count, int elementSize, Stream stream)
